@@ -53,7 +53,7 @@ namespace ContractManagerLib
 			DataSet ds = new DataSet();
 			DataSource.RunProc("OA_Contract_Template_Query", pl, ds);
 			
-			totalCount=PublicFuction.CNullToInt(ds.Tables[1].Rows[0][0]);
+			totalCount=PublicFunction.CNullToInt(ds.Tables[1].Rows[0][0]);
 
 			return ds.Tables[0];
 		}
