@@ -97,11 +97,14 @@ namespace ContractManagerLib.Tests
 		public void UpdateFactMovesTotalsByDifference()
 		{
 			new ContractSquarePlan().InsertData(Plan(400), "1");
+			new ContractSquarePlan().InsertData(Plan(100), "1");
 			new ContractSquareFact().InsertData(Fact(300, "'2026-01-15'", 0, 300), "1");
 			new ContractSquareFact().InsertData(Fact(100, "''", 0, 0), "1");
 			new ContractSquareFact().UpdateData(Fact(150, "''", 20, 100), "1");
+			new ContractSquareFact().UpdateData(Fact(100, "''", 0, 0).Replace("1§1§", "1§2§"), "2");
 			AssertTotals("Contract_ContractInfo", 250, 20, 0, 100);
-			AssertTotals("Contract_ContractSquarePlan", 250, 20, 0, 100);
+			AssertTotals("Contract_ContractSquarePlan", 150, 20, 0, 100);
+			Assert.Equal(new decimal[] { 100, 1 }, Array.ConvertAll(Row("select FactFund, IsSquare from Contract_ContractSquarePlan where ID = 2").ItemArray, Convert.ToDecimal));
 			Assert.Equal(DBNull.Value, Row("select BillDate from Contract_ContractSquareFact where ID = 1")[0]);
 		}
 

@@ -192,8 +192,8 @@ namespace ContractManagerLib
 			string[] Value = ParamValue.Split('§');
 			ReturnCode oReturnCode;
 			strSql =  strSql	
-				+ " declare @orgSquareFund money,@orgdiscountFund money,@orgInvoicedAmount money "
-				+ " select @orgSquareFund = isnull(SquareFund,0.00), @orgdiscountFund=isnull(discountFund,0.00), @orgInvoicedAmount=isnull(InvoicedAmount,0.00) from Contract_ContractSquareFact where ID = " + RowID
+				+ " declare @orgSquareFund money,@orgdiscountFund money,@orgInvoicedAmount money,@orgSquarePlanID int "
+				+ " select @orgSquareFund = isnull(SquareFund,0.00), @orgdiscountFund=isnull(discountFund,0.00), @orgInvoicedAmount=isnull(InvoicedAmount,0.00), @orgSquarePlanID=SquarePlanID from Contract_ContractSquareFact where ID = " + RowID
 				+ "\r\n"
 				+ " begin tran  \r\n"
 				+ " update Contract_ContractSquareFact set "
@@ -226,13 +226,19 @@ namespace ContractManagerLib
 				+ "\r\n"
 				+ " if ( @@error != 0 ) \r\n"
 				+ " rollback \r\n"
-				+ " update Contract_ContractSquarePlan set FactFund = isnull(FactFund,0.00) -@orgSquareFund + " + Value[4].ToString()
-				+",discountFund=isnull(discountFund,0.00)-@orgdiscountFund+"+Value[10].ToString()
+				+ " update Contract_ContractSquarePlan set FactFund = isnull(FactFund,0.00) -@orgSquareFund"
+				+",discountFund=isnull(discountFund,0.00)-@orgdiscountFund,InvoicedAmount=isnull(InvoicedAmount,0.00)-@orgInvoicedAmount"
+				+ " where ID = @orgSquarePlanID"
+				+ "\r\n"
+				+ " if ( @@error != 0 ) \r\n"
+				+ " rollback \r\n"
+				+ " update Contract_ContractSquarePlan set FactFund = isnull(FactFund,0.00) + " + Value[4].ToString()
+				+",discountFund=isnull(discountFund,0.00)+"+Value[10].ToString()
 				+ " where ID = " + Value[1]
 				+ "\r\n"
 				+ " if ( @@error != 0 ) \r\n"
 				+ " rollback \r\n"
-				+ " update Contract_ContractSquarePlan  set IsSquare = case when (FactFund+discountFund) >= SquareFund then  1 else  0 end  where ID =  " + Value[1]
+				+ " update Contract_ContractSquarePlan  set IsSquare = case when (FactFund+discountFund) >= SquareFund then  1 else  0 end  where ID in (@orgSquarePlanID," + Value[1] + ")"
 				+ "\r\n"
 				+ " if ( @@error != 0 ) \r\n"
 				+ " rollback \r\n"
@@ -245,7 +251,7 @@ namespace ContractManagerLib
 				+ " rollback \r\n"
 				+" if ( @@error != 0 ) \r\n"
 				+ " rollback \r\n"
-				+ " update Contract_ContractSquarePlan  set InvoicedAmount = isnull(InvoicedAmount,0.00)  -@orgInvoicedAmount + " + Value[12].ToString()
+				+ " update Contract_ContractSquarePlan  set InvoicedAmount = isnull(InvoicedAmount,0.00) + " + Value[12].ToString()
 				+ " where ID =  " + Value[1].ToString()
 				+ "\r\n"
 				+ " if ( @@error != 0 ) \r\n"
