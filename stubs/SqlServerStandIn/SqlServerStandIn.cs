@@ -123,7 +123,7 @@ namespace SqlServerStandIn
 			sSql = Regex.Replace(sSql, @"\b(begin|commit)\s+tran\b", "", ri);
 			sSql = Regex.Replace(sSql, @"\bif\s*\(\s*@@error\s*!=\s*0\s*\)\s*rollback\b", ";", ri);
 			sSql = Regex.Replace(sSql, @"\bint\s+identity\s*\(\s*1\s*,\s*1\s*\)", "integer", ri);
-			sSql = Regex.Replace(sSql, @"\bwith\s*\(\s*nolock\s*\)|\btop\s+\d+", "", ri);
+			sSql = Regex.Replace(sSql, @"\bwith\s*\(\s*nolock\s*\)|\btop\s+\d+|\bset\s+xact_abort\s+on\b", "", ri);
 			sSql = Regex.Replace(sSql, @"\bdelete\s+(\w+)\s+where\b", "delete from $1 where", ri);
 			sSql = Regex.Replace(sSql, @"\b(update\s+(\w+)\s+set\b[^;]*?)\sfrom\s+\2\s+where\b", "$1 where", ri);
 			sSql = Regex.Replace(sSql, @"(\bisnull\s*\([^()]*,\s*''\s*\))\s*\+", "$1 ||", ri);

@@ -132,6 +132,7 @@ namespace ContractManagerLib
 			}
 			sNameValue = sNameValue.TrimEnd(',');
 			strSql =  strSql + " begin tran  \r\n"
+				+ " set xact_abort on \r\n"
 				+ "insert into Contract_ContractSquareFact (ContractID, SquarePlanID,SquareKind ,SquareTypeID , SquareFund ,SquareDate ,BillNo,BillDate,DealUserID ,Remark,discountFund,ReceivedBank,InvoicedAmount,VoucherFileID,InvoiceFileID  )  values ("
 				+  sNameValue
 				+ ")\r\n"
@@ -196,6 +197,7 @@ namespace ContractManagerLib
 				+ " select @orgSquareFund = isnull(SquareFund,0.00), @orgdiscountFund=isnull(discountFund,0.00), @orgInvoicedAmount=isnull(InvoicedAmount,0.00), @orgSquarePlanID=SquarePlanID from Contract_ContractSquareFact where ID = " + RowID
 				+ "\r\n"
 				+ " begin tran  \r\n"
+				+ " set xact_abort on \r\n"
 				+ " update Contract_ContractSquareFact set "
 				+ " SquarePlanID = " + Value[1]
 				+ ", SquareKind = " + Value[2]

@@ -132,6 +132,7 @@ namespace ContractManagerLib
 			}
 			sNameValue = sNameValue.TrimEnd(',');
 			strSql =  strSql + " begin tran  \r\n"
+				+ " set xact_abort on \r\n"
 				+ "insert into Contract_ContractSquarePlan (ContractID, SquareKind ,SquareTypeID ,SquareRate, SquareFund ,SquareDate ,DealUserID ,Remark ,RemindAdvanceDays,Installment,StageBeginDate,StageEndDate )  values ("
 				+  sNameValue
 				+ ")\r\n"
@@ -165,6 +166,7 @@ namespace ContractManagerLib
 				+ " select @orgSquareFund = isnull(SquareFund,0.00) from Contract_ContractSquarePlan where ID = " + RowID
 				+ "\r\n"
 				+ " begin tran  \r\n"
+				+ " set xact_abort on \r\n"
 				+ "update Contract_ContractSquarePlan set "
 				+ " SquareTypeID = " + Value[2]
 				+ ",SquareKind = " + Value[1]
