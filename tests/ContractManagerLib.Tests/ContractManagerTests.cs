@@ -87,10 +87,10 @@ namespace ContractManagerLib.Tests
 		{
 			new ContractSquarePlan().InsertData(Plan(400), "1");
 			new ContractSquareFact().InsertData(Fact(300, "'2026-01-15'", 0, 300), "1");
-			new ContractSquareFact().InsertData(Fact(100, " '' ", 50, 0), "1");
+			new ContractSquareFact().InsertData(Fact(100, " '' ", 50, 0).Replace("'首付'", "'O'Brien'"), "1");
 			AssertTotals("Contract_ContractInfo", 400, 50, 0, 300);
 			AssertTotals("Contract_ContractSquarePlan", 400, 50, 1, 300);
-			Assert.Equal(DBNull.Value, Row("select BillDate from Contract_ContractSquareFact where ID = 2")[0]);
+			Assert.Equal(new object[] { DBNull.Value, "O'Brien" }, Row("select BillDate, Remark from Contract_ContractSquareFact where ID = 2").ItemArray);
 		}
 
 		[Fact]
@@ -109,12 +109,12 @@ namespace ContractManagerLib.Tests
 		}
 
 		[Fact]
-		public void FactRefusedByDatabaseThrowsAndKeepsTotals()
+		public void RefusedFactThrowsAndKeepsTotals()
 		{
 			new ContractSquarePlan().InsertData(Plan(400), "1");
 			new ContractSquareFact().InsertData(Fact(300, "''", 0, 300), "1");
-			Exception e = Assert.Throws<Exception>(() => new ContractSquareFact().InsertData(Fact(100, "''", 0, 0).Replace("'工商银行'", "工商银行"), "1"));
-			Assert.Contains("工商银行", e.Message);
+			Exception e = Assert.Throws<Exception>(() => new ContractSquareFact().InsertData(Fact(100, "''", 0, 0) + "§0", "1"));
+			Assert.Contains("16 values", e.Message);
 			e = Assert.Throws<Exception>(() => new ContractSquareFact().UpdateData(Fact(100, "''", 0, 0).Replace("'工商银行'", "工商银行"), "1"));
 			Assert.Contains("工商银行", e.Message);
 			AssertTotals("Contract_ContractInfo", 300, 0, 0, 300);

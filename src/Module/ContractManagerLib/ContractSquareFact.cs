@@ -122,10 +122,11 @@ namespace ContractManagerLib
 			string strSql = string.Empty;
 			string sNameValue = "";
 			string[] Value = ParamValue.Split('§');
+			ParameterList pl = SqlLiteral.ToParameterList(Value);
 
 			for (int i = 0;i<Value.Length;i++)
 			{
-				if (i==7&&Value[i].ToString().Replace(" ","")=="''")
+				if (i==7&&pl[Value[i]].ToString().Trim()=="")
 					sNameValue+="null,";
 				else 
 					sNameValue += Value[i]+",";
@@ -173,7 +174,7 @@ namespace ContractManagerLib
 				+ " if ( @@error != 0 ) \r\n"
 				+ " rollback \r\n"
 				+ " commit tran ";
-			ReturnCode oReturnCode = DataSource.Execute(strSql,null);
+			ReturnCode oReturnCode = DataSource.Execute(strSql,pl);
 			if(oReturnCode.Code < 0)
 			{
 				throw new Exception(oReturnCode.Summary);
@@ -191,10 +192,12 @@ namespace ContractManagerLib
 			string returnString = "";
 			string strSql = string.Empty;
 			string[] Value = ParamValue.Split('§');
+			ParameterList pl = SqlLiteral.ToParameterList(Value);
+			pl["@RowID"] = RowID;
 			ReturnCode oReturnCode;
 			strSql =  strSql	
 				+ " declare @orgSquareFund money,@orgdiscountFund money,@orgInvoicedAmount money,@orgSquarePlanID int "
-				+ " select @orgSquareFund = isnull(SquareFund,0.00), @orgdiscountFund=isnull(discountFund,0.00), @orgInvoicedAmount=isnull(InvoicedAmount,0.00), @orgSquarePlanID=SquarePlanID from Contract_ContractSquareFact where ID = " + RowID
+				+ " select @orgSquareFund = isnull(SquareFund,0.00), @orgdiscountFund=isnull(discountFund,0.00), @orgInvoicedAmount=isnull(InvoicedAmount,0.00), @orgSquarePlanID=SquarePlanID from Contract_ContractSquareFact where ID = @RowID"
 				+ "\r\n"
 				+ " begin tran  \r\n"
 				+ " set xact_abort on \r\n"
@@ -205,7 +208,7 @@ namespace ContractManagerLib
 				+ ", SquareFund = " + Value[4]
 				+ ", SquareDate = " + Value[5]
 				+ ", BillNo = " + Value[6]
-				+ ", BillDate = " + (Value[7].ToString().Replace(" ","") == "''"?" null ":Value[7])
+				+ ", BillDate = " + (pl[Value[7]].ToString().Trim() == ""?" null ":Value[7])
 				+ ", DealUserID = " + Value[8]
 				+ ", Remark = " + Value[9]
 				+ ", discountFund = " + Value[10]
@@ -214,7 +217,7 @@ namespace ContractManagerLib
 				+ ", VoucherFileID = " + Value[13]
 				+ ", InvoiceFileID = " + Value[14]
 				+ " from Contract_ContractSquareFact "
-				+ " where ID = " + RowID
+				+ " where ID = @RowID"
 				+ "\r\n"
 				+ " if ( @@error != 0 ) \r\n"
 				+ " rollback \r\n"
@@ -259,7 +262,7 @@ namespace ContractManagerLib
 				+ " if ( @@error != 0 ) \r\n"
 				+ " rollback \r\n"
 				+ " commit tran ";
-			oReturnCode = DataSource.Execute(strSql,null);
+			oReturnCode = DataSource.Execute(strSql,pl);
 			if(oReturnCode.Code < 0)
 			{
 				throw new Exception(oReturnCode.Summary);

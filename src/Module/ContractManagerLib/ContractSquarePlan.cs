@@ -125,6 +125,7 @@ namespace ContractManagerLib
 			string strSql = string.Empty;
 			string sNameValue = "";
 			string[] Value = ParamValue.Split('§');
+			ParameterList pl = SqlLiteral.ToParameterList(Value);
 
 			for (int i = 0;i<Value.Length;i++)
 			{
@@ -144,7 +145,7 @@ namespace ContractManagerLib
 				+ " if ( @@error != 0 ) \r\n"
 				+ " rollback \r\n"
 				+ " commit tran ";
-			ReturnCode oReturnCode = DataSource.Execute(strSql,null);
+			ReturnCode oReturnCode = DataSource.Execute(strSql,pl);
 			if(oReturnCode.Code < 0)
 			{
 				throw new Exception(oReturnCode.Summary);
@@ -160,10 +161,12 @@ namespace ContractManagerLib
 			string returnString = "";
 			string strSql = string.Empty;
 			string[] Value = ParamValue.Split('§');
+			ParameterList pl = SqlLiteral.ToParameterList(Value);
+			pl["@RowID"] = RowID;
 			ReturnCode oReturnCode;
 			strSql =  strSql	
 				+ " declare @orgSquareFund money "
-				+ " select @orgSquareFund = isnull(SquareFund,0.00) from Contract_ContractSquarePlan where ID = " + RowID
+				+ " select @orgSquareFund = isnull(SquareFund,0.00) from Contract_ContractSquarePlan where ID = @RowID"
 				+ "\r\n"
 				+ " begin tran  \r\n"
 				+ " set xact_abort on \r\n"
@@ -180,7 +183,7 @@ namespace ContractManagerLib
 				+ ", StageBeginDate = " + Value[10]
 				+ ", StageEndDate = " + Value[11]
 				+ " from Contract_ContractSquarePlan "
-				+ " where ID = " + RowID
+				+ " where ID = @RowID"
 				+ "\r\n"
 				+ " if ( @@error != 0 ) \r\n"
 				+ " rollback \r\n"
@@ -190,7 +193,7 @@ namespace ContractManagerLib
 				+ " if ( @@error != 0 ) \r\n"
 				+ " rollback \r\n"
 				+ " commit tran ";
-			oReturnCode = DataSource.Execute(strSql,null);
+			oReturnCode = DataSource.Execute(strSql,pl);
 			if(oReturnCode.Code < 0)
 			{
 				throw new Exception(oReturnCode.Summary);
@@ -205,9 +208,11 @@ namespace ContractManagerLib
 		/// <returns>true/false</returns>
 		public bool ExistSquareFact(string ids)
 		{
-			string sql="select 1 from Contract_ContractSquareFact where SquarePlanID in("+ids+") ";
+			string[] Value=ids.Split(',');
+			ParameterList pl=SqlLiteral.ToParameterList(Value);
+			string sql="select 1 from Contract_ContractSquareFact where SquarePlanID in("+string.Join(",",Value)+") ";
 			DataTable dt=new DataTable();
-			DataSource.Query(sql,null,dt);
+			DataSource.Query(sql,pl,dt);
 			bool hasSub=dt.Rows.Count>=1?true:false;
 			return hasSub;
 		}

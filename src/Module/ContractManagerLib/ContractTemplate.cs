@@ -108,9 +108,11 @@ namespace ContractManagerLib
 		public DataTable GetDepartMentColumnValue(string DepartmentID)
 		{
 			string strSql="";
-			strSql="select * from System_Department WITH (NOLOCK) where DepartmentID ="+ DepartmentID;
+			ParameterList pl=new ParameterList();
+			pl["@DepartmentID"]=DepartmentID;
+			strSql="select * from System_Department WITH (NOLOCK) where DepartmentID = @DepartmentID";
 			DataSet dsMyDataSet=new DataSet();
-			DataSource.Query(strSql,dsMyDataSet);
+			DataSource.Query(strSql,pl,dsMyDataSet.Tables.Add());
 			return dsMyDataSet.Tables[0];
 		}
 		/// <summary>
@@ -120,10 +122,12 @@ namespace ContractManagerLib
 		/// <returns></returns>
 		public DataTable ContractCatalogQuery(string ParentID)
 		{
+			ParameterList pl=new ParameterList();
+			pl["@ParentID"]=ParentID;
 			string sqlMain="select *,case when Exists(Select Top 1 1 From OA_Contract_Template B WITH(NOLOCK) Where B.ContractCategoryID=A.ID) then 1 else 0 end as HasChild"
-									+ "   from Contract_ContractCatalog A where ParentID="+ParentID;
+									+ "   from Contract_ContractCatalog A where ParentID=@ParentID";
 			DataTable dtRet=new DataTable();
-			DataSource.Query(sqlMain,null,dtRet);
+			DataSource.Query(sqlMain,pl,dtRet);
 			return dtRet;
 		}
 	}
