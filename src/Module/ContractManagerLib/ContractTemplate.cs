@@ -30,14 +30,14 @@ namespace ContractManagerLib
 			string sFields="";
 			foreach(DictionaryEntry de in ht)
 			{
-				sValues=sValues + de.Key.ToString() + ",";
-				sFields=sFields+"'"+de.Value.ToString().Replace("'","''")+"',";
+				sFields=sFields + de.Key.ToString() + ",";
+				sValues=sValues+"'"+de.Value.ToString().Replace("'","''")+"',";
 			}
-			sValues+="CreateUserID,UpdateUserID";
-			sFields=sFields+UserID+","+UserID;
+			sFields+="CreateUserID,UpdateUserID";
+			sValues=sValues+UserID+","+UserID;
 			strSql =  strSql  
-				+"insert into OA_Contract_Template (" + sValues+") values ("
-				+ sFields + ")";
+				+"insert into OA_Contract_Template (" + sFields+") values ("
+				+ sValues + ")";
 			oReturnCode = DataSource.Execute(strSql,null);
 			return oReturnCode;
 		}
@@ -67,7 +67,6 @@ namespace ContractManagerLib
 			ReturnCode oReturnCode = null;
 			string strSql = string.Empty;
 			string sValues = "";
-			string sFields="";
 			foreach(DictionaryEntry de in ht)
 			{
 				sValues=sValues  + de.Key.ToString() + "='"+ de.Value.ToString().Replace("'","''")+"',";
