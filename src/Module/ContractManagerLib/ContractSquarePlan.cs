@@ -213,7 +213,7 @@ namespace ContractManagerLib
 			string sql="select 1 from Contract_ContractSquareFact where SquarePlanID in("+string.Join(",",Value)+") ";
 			DataTable dt=new DataTable();
 			DataSource.Query(sql,pl,dt);
-			bool hasSub=dt.Rows.Count>=1?true:false;
+			bool hasSub=dt.Rows.Count>=1;
 			return hasSub;
 		}
 		#endregion
